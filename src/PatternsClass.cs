@@ -113,7 +113,7 @@ namespace PDFin1
         }
         private static string GetSettingPath()
         {
-            return Path.Combine(Directory.GetCurrentDirectory(), "patterns.xml");
+            return Path.Combine(GetPatternsPath(), "patterns.xml");
         }
 
         public static void LoadFromXmlFile()
@@ -121,8 +121,6 @@ namespace PDFin1
             try
             {
 
-                // The file is resolved against the current working directory, so the result
-                // depends on where the process was started.
                 string settingsPath = GetSettingPath();
                 String resultDir = System.IO.Path.GetFullPath(settingsPath);
 
