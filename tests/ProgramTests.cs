@@ -38,18 +38,18 @@ namespace PDFin1.Tests
             info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(dir, "data");
             using (Process process = Process.Start(info))
             {
-                string error = process.StandardError.ReadToEndAsync().Result;
+                var error = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
-                return (process.ExitCode, output.Replace("\r", ""), error);
+                return (process.ExitCode, output.Replace("\r", ""), error.Result);
             }
         }
 
-        static string PatternWithLine(string x1, string y1, string x2, string y2) =>
+        static readonly string SizeForms =
             "<Patterns><patternList><Pattern><name>p</name><width>600</width><height>800</height>" +
             "<pageInfoList><PageInfo><x>72</x><y>h25%</y></PageInfo></pageInfoList>" +
             "<lineInfoList><LineInfo><lineList><Line>" +
-            $"<x1>{x1}</x1><y1>{y1}</y1><x2>{x2}</x2><y2>{y2}</y2>" +
+            "<x1>w50%</x1><y1>H25%</y1><x2>50%</x2><y2>h50%</y2>" +
             "</Line></lineList></LineInfo></lineInfoList></Pattern></patternList></Patterns>";
 
         static string Config(string settings) =>
@@ -67,7 +67,7 @@ namespace PDFin1.Tests
         [Fact]
         public void LoadingTurnsEachSizeFormIntoPoints()
         {
-            var (code, output, _) = Run(PatternWithLine("w50%", "H25%", "50%", "h50%"));
+            var (code, output, _) = Run(SizeForms);
             Assert.Equal(0, code);
             Assert.Contains("pattern: p\n  page: 72, 200\n  line: 300, 200, 300, 400\n", output);
         }
