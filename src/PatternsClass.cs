@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Serialization;
 using System.IO;
@@ -118,13 +119,14 @@ namespace PDFin1
 
         public static void LoadFromXmlFile()
         {
+            FileStream sr = null;
             try
             {
 
                 string settingsPath = GetSettingPath();
                 String resultDir = System.IO.Path.GetFullPath(settingsPath);
 
-                FileStream sr = new FileStream(settingsPath, FileMode.Open, FileAccess.Read);
+                sr = new FileStream(settingsPath, FileMode.Open, FileAccess.Read);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(Patterns));
                 XmlReaderSettings readerSettings = new XmlReaderSettings();
@@ -167,6 +169,10 @@ namespace PDFin1
             {
                 throw ex;
             }
+            finally
+            {
+                if (sr != null) sr.Close();
+            }
         }
         /// <summary>
         /// Turns a size string into points. A trailing "%" makes it a percentage, of the height
@@ -187,21 +193,21 @@ namespace PDFin1
                 {
                     // Removes the prefix letter, leaving only the number.
                     charPostfix = charPostfix.Substring(1, charPostfix.Length - 1);
-                    ret = width * (float.Parse(charPostfix) / 100f);
+                    ret = width * (float.Parse(charPostfix, CultureInfo.InvariantCulture) / 100f);
                 }
                 else if (str.ToLower().StartsWith("h"))
                 {
                     charPostfix = charPostfix.Substring(1, charPostfix.Length - 1);
-                    ret = height * (float.Parse(charPostfix) / 100f);
+                    ret = height * (float.Parse(charPostfix, CultureInfo.InvariantCulture) / 100f);
                 }
                 else
                 {
-                    ret = width * (float.Parse(charPostfix) / 100f);
+                    ret = width * (float.Parse(charPostfix, CultureInfo.InvariantCulture) / 100f);
                 }
             }
             else
             {
-                ret = float.Parse(str);
+                ret = float.Parse(str, CultureInfo.InvariantCulture);
             }
 
             return ret;

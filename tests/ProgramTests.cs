@@ -18,7 +18,7 @@ namespace PDFin1.Tests
         }
 
         // Runs a copy of the exe with the given patterns.xml (none when null) and config (the shipped one when null).
-        (int code, string output, string error) Run(string patternsXml, string config = null)
+        (int code, string output, string error) Run(string patternsXml, string config = null, string culture = "C.UTF-8")
         {
             Directory.CreateDirectory(dir);
             string exe = Path.Combine(dir, "PDFin1.exe");
@@ -36,6 +36,7 @@ namespace PDFin1.Tests
                 RedirectStandardError = true,
             };
             info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(dir, "data");
+            info.EnvironmentVariables["LC_ALL"] = culture;
             using (Process process = Process.Start(info))
             {
                 var error = process.StandardError.ReadToEndAsync();
@@ -49,7 +50,7 @@ namespace PDFin1.Tests
             "<Patterns><patternList><Pattern><name>p</name><width>600</width><height>800</height>" +
             "<pageInfoList><PageInfo><x>72</x><y>h25%</y></PageInfo></pageInfoList>" +
             "<lineInfoList><LineInfo><lineList><Line>" +
-            "<x1>w50%</x1><y1>H25%</y1><x2>50%</x2><y2>h50%</y2>" +
+            "<x1>w50%</x1><y1>H12.5%</y1><x2>50%</x2><y2>h50%</y2>" +
             "</Line></lineList></LineInfo></lineInfoList></Pattern></patternList></Patterns>";
 
         static string Config(string settings) =>
@@ -64,12 +65,15 @@ namespace PDFin1.Tests
                 "pattern: 2in1\n  page: 0, 0\n  page: 421, 0\n  line: 421, 72, 421, 148.75\n", output);
         }
 
-        [Fact]
-        public void LoadingTurnsEachSizeFormIntoPoints()
+        // A comma-decimal culture must not change how "12.5" in the file is read.
+        [Theory]
+        [InlineData("C.UTF-8")]
+        [InlineData("de_DE.UTF-8")]
+        public void LoadingTurnsEachSizeFormIntoPoints(string culture)
         {
-            var (code, output, _) = Run(SizeForms);
+            var (code, output, _) = Run(SizeForms, null, culture);
             Assert.Equal(0, code);
-            Assert.Contains("pattern: p\n  page: 72, 200\n  line: 300, 200, 300, 400\n", output);
+            Assert.Contains("pattern: p\n  page: 72, 200\n  line: 300, 100, 300, 400\n", output);
         }
 
         [Theory]
