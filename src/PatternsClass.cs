@@ -124,7 +124,6 @@ namespace PDFin1
             {
 
                 string settingsPath = GetSettingPath();
-                String resultDir = System.IO.Path.GetFullPath(settingsPath);
 
                 sr = new FileStream(settingsPath, FileMode.Open, FileAccess.Read);
 
@@ -152,9 +151,8 @@ namespace PDFin1
                         pageInfo.xValue = ConvValue(pattern.width, pattern.height, pageInfo.x);
                         pageInfo.yValue = ConvValue(pattern.width, pattern.height, pageInfo.y);
                     }
-                    foreach (Object lineInfoObj in pattern.lineInfoList)
+                    foreach (LineInfo lineInfo in pattern.lineInfoList)
                     {
-                        LineInfo lineInfo = (LineInfo)lineInfoObj;
                         foreach (Line line in lineInfo.lineList)
                         {
                             line.x1Value = ConvValue(pattern.width, pattern.height, line.x1);
