@@ -185,22 +185,22 @@ namespace PDFin1
             if (str.EndsWith("%"))
             {
                 // Drops the trailing "%". The prefix letter, if any, is still at index 0.
-                String charPostfix = str.Substring(0, str.Length - 1);
+                String numberText = str.Substring(0, str.Length - 1);
                 // The prefix test is case-insensitive, so "W" and "H" work too.
                 if (str.ToLower().StartsWith("w"))
                 {
                     // Removes the prefix letter, leaving only the number.
-                    charPostfix = charPostfix.Substring(1, charPostfix.Length - 1);
-                    ret = width * (float.Parse(charPostfix, CultureInfo.InvariantCulture) / 100f);
+                    numberText = numberText.Substring(1, numberText.Length - 1);
+                    ret = width * (float.Parse(numberText, CultureInfo.InvariantCulture) / 100f);
                 }
                 else if (str.ToLower().StartsWith("h"))
                 {
-                    charPostfix = charPostfix.Substring(1, charPostfix.Length - 1);
-                    ret = height * (float.Parse(charPostfix, CultureInfo.InvariantCulture) / 100f);
+                    numberText = numberText.Substring(1, numberText.Length - 1);
+                    ret = height * (float.Parse(numberText, CultureInfo.InvariantCulture) / 100f);
                 }
                 else
                 {
-                    ret = width * (float.Parse(charPostfix, CultureInfo.InvariantCulture) / 100f);
+                    ret = width * (float.Parse(numberText, CultureInfo.InvariantCulture) / 100f);
                 }
             }
             else
