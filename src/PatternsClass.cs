@@ -112,7 +112,7 @@ namespace PDFin1
             catch { }
             return appPath;
         }
-        private static string GetSettingPath()
+        private static string GetPatternsFilePath()
         {
             return Path.Combine(GetPatternsPath(), "patterns.xml");
         }
@@ -123,9 +123,9 @@ namespace PDFin1
             try
             {
 
-                string settingsPath = GetSettingPath();
+                string patternsFilePath = GetPatternsFilePath();
 
-                sr = new FileStream(settingsPath, FileMode.Open, FileAccess.Read);
+                sr = new FileStream(patternsFilePath, FileMode.Open, FileAccess.Read);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(Patterns));
                 XmlReaderSettings readerSettings = new XmlReaderSettings();
