@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.Windows;
 
 namespace PDFin1
 {
@@ -51,7 +50,7 @@ namespace PDFin1
                 value = config.AppSettings.Settings[key].Value;
             }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
